@@ -89,7 +89,7 @@ internal static class Core
             FrameMonitor = new FrameMonitor(
                 lagThresholdMs: 75,
                 criticalLagThresholdMs: 150,
-                flagThresholdPercent: 20f
+                minExpectedFPS: 20f
             );
             LoggerService.Info($"Frame monitoring enabled: " +
                 $"LagThreshold={75}ms, CriticalLag={150}ms", nameof(Core), false);

@@ -1,6 +1,7 @@
 using BepInEx;
 using BepInEx.Logging;
 using BetterInfoUI.Services.Game;
+using BetterInfoUI.Services.Infrastructure;
 using BetterInfoUI.Services.UI;
 using BetterInfoUI.Framework;
 using HarmonyLib;
@@ -57,5 +58,11 @@ public class Plugin : BaseUnityPlugin
         {
             afflictionService.Cleanup();
         }
+
+        // The logger closes last: TaskRunner logs its shutdown through it, and its flush writes the
+        // last lines to the log file.
+        GameFrame.DestroyInstance();
+        TaskRunner.Shutdown();
+        LoggerService.Shutdown();
     }
 }

@@ -155,19 +155,6 @@ namespace BetterInfoUI.Common
     }
 
     /// <summary>
-    /// Represents frame performance classification
-    /// </summary>
-    public enum FrameType
-    {
-        /// <summary>Frame completed normally</summary>
-        Normal,
-        /// <summary>Frame had lag</summary>
-        Lag,
-        /// <summary>Frame had critical lag requiring immediate attention</summary>
-        CriticalLag
-    }
-
-    /// <summary>
     /// Contains performance measurements for a single server frame
     /// </summary>
     public readonly struct FramePerformanceData

@@ -89,7 +89,7 @@ public static class TaskRunner
         GameFrame.OnUpdate += ProcessAllTasks;
 
         _isInitialized = true;
-        LoggerService.Info("Initialized successfully", source: "TaskRunner");
+        LoggerService.Info("Initialized successfully", moduleName: "TaskRunner");
     }
 
     /// <summary>
@@ -112,7 +112,7 @@ public static class TaskRunner
         HighPriorityBatch.Dispose();
         NormalPriorityBatch.Dispose();
 
-        LoggerService.Info("Shutdown completed", source: "TaskRunner");
+        LoggerService.Info("Shutdown completed", moduleName: "TaskRunner");
     }
     #endregion
 
@@ -443,7 +443,7 @@ public static class TaskRunner
             }
             catch (Exception ex)
             {
-                LoggerService.Error($"Task execution failed: {ex.Message}", source: "TaskRunner");
+                LoggerService.Error($"Task execution failed: {ex.Message}", moduleName: "TaskRunner");
                 // A failing task is returned to the pool even if it was set to loop, so one
                 // exception ends a looping task.
                 CleanupTask(task);
@@ -569,7 +569,7 @@ public static class TaskRunner
         }
         catch (Exception ex)
         {
-            LoggerService.Error($"Immediate task execution failed: {ex.Message}", source: "TaskRunner");
+            LoggerService.Error($"Immediate task execution failed: {ex.Message}", moduleName: "TaskRunner");
         }
     }
 

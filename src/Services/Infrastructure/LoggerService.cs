@@ -84,9 +84,7 @@ public class LoggerService
         "LoggerService::WriteBuffer",
         0,
         5f,
-        isPersistent: true,
-        autoCancel: true,
-        instantIfNoMinDelay: false
+        loop: true
       );
 
       _isInitialized = true;

@@ -1,5 +1,5 @@
 using BetterInfoUI.Common;
-using BetterInfoUI.Common.Constants;
+using static BetterInfoUI.Common.Constants;
 using BetterInfoUI.Configuration;
 using BetterInfoUI.Services.Game;
 using BetterInfoUI.Models;
