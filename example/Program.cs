@@ -10,7 +10,7 @@ var data = Game.Character.data;
 data.currentStamina = 0.75f;
 data.extraStamina = 0.25f;
 Game.SetStatus(Status.Injury, 0.3f);
-Game.SetStatus(Status.Hunger, 0.125f);
+Game.SetStatus(Status.Hunger, 0.15f);
 Game.Frames(3);
 Game.Print("A few frames");
 
