@@ -126,7 +126,10 @@ public sealed class RectTransform : Transform
     public Vector2 anchoredPosition { get; set; }
 }
 
-public class MonoBehaviour : Component;
+public class MonoBehaviour : Component
+{
+    internal bool started;
+}
 
 public static class Resources
 {
@@ -139,8 +142,6 @@ public static class Resources
 /// </summary>
 public static class Engine
 {
-    private static readonly HashSet<MonoBehaviour> Started = [];
-
     public static void RunFrame()
     {
         foreach (var step in new[] { "Update", "LateUpdate" })
@@ -148,7 +149,11 @@ public static class Engine
             foreach (var behaviour in Object.Live.OfType<MonoBehaviour>().ToList())
             {
                 if (!behaviour || !behaviour.gameObject.activeInHierarchy) continue;
-                if (step == "Update" && Started.Add(behaviour)) Call(behaviour, "Start");
+                if (step == "Update" && !behaviour.started)
+                {
+                    behaviour.started = true;
+                    Call(behaviour, "Start");
+                }
                 Call(behaviour, step);
             }
         }
