@@ -24,7 +24,10 @@ internal sealed class PriorityTaskQueue
     /// </summary>
     private readonly ReaderWriterLockSlim _lock = new(LockRecursionPolicy.NoRecursion);
 
-    public void Remove(TaskItem task)
+    /// <summary>
+    /// Returns false when the task is not in the queue.
+    /// </summary>
+    public bool Remove(TaskItem task)
     {
         _lock.EnterWriteLock();
         try
@@ -32,11 +35,11 @@ internal sealed class PriorityTaskQueue
             // The lookup uses task.Priority, so the task must still have the due time it was
             // enqueued with.
             if (!_priorityQueues.TryGetValue(task.Priority, out var queue))
-                return;
+                return false;
 
             // 检查任务是否存在
             if (!queue.Contains(task))
-                return;
+                return false;
 
             // 这是关键：设置取消标记，让任务在执行前检查此标记
             if (!task.IsRemoved)
@@ -54,6 +57,8 @@ internal sealed class PriorityTaskQueue
                 // Empty buckets are removed so First() always has a task to return.
                 _priorityQueues.Remove(task.Priority);
             }
+
+            return true;
         }
         finally
         {

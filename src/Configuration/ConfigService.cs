@@ -38,9 +38,12 @@ public sealed class ConfigService
             // keeps its text.
             Normalize(Current);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Any read or parse failure replaces the user's file with defaults.
+            // Any read or parse failure replaces the user's file with defaults; the file is kept
+            // beside it as config.json.bak.
+            File.Move(ConfigFilePath, ConfigFilePath + ".bak", true);
+            Core.Logger.LogError($"Could not read {ConfigFilePath}, kept as config.json.bak and replaced with defaults: {ex.Message}");
             Current = PluginConfig.CreateDefault();
             Save();
         }

@@ -32,8 +32,8 @@ public static class TaskRunner
     // Time caching for performance
     private static long _cachedTimeMs;
     /// <summary>
-    /// Held in a static field so the timer stays referenced while the runner is alive; disposed
-    /// only in Shutdown.
+    /// Held in a static field so the timer stays referenced while the runner is alive; Shutdown
+    /// stops it and Initialize starts it again.
     /// </summary>
     private static readonly Timer TimeCacheUpdater;
 
@@ -87,6 +87,8 @@ public static class TaskRunner
 
         // Subscribe to GameFrame update with optimized processing
         GameFrame.OnUpdate += ProcessAllTasks;
+        // Starts the clock again after a Shutdown stopped it.
+        TimeCacheUpdater.Change(0, 16);
 
         _isInitialized = true;
         LoggerService.Info("Initialized successfully", moduleName: "TaskRunner");
@@ -104,13 +106,8 @@ public static class TaskRunner
         GameFrame.OnUpdate -= ProcessAllTasks;
 
         ClearAllTasks();
-        // After this the cached time no longer advances, so tasks added later would see a frozen
-        // clock.
-        TimeCacheUpdater?.Dispose();
-        // The ThreadLocal batches are disposed here, so reading their values after Shutdown
-        // throws.
-        HighPriorityBatch.Dispose();
-        NormalPriorityBatch.Dispose();
+        // The clock stops until Initialize starts it again; the batches stay for the next pass.
+        TimeCacheUpdater?.Change(Timeout.Infinite, Timeout.Infinite);
 
         LoggerService.Info("Shutdown completed", moduleName: "TaskRunner");
     }
@@ -299,8 +296,16 @@ public static class TaskRunner
         // TryRemove makes only one caller win when two remove the same name concurrently.
         if (!NamedTasks.TryRemove(name, out var taskItem)) return false;
 
-        // Cleanup also takes the item out of its queue and returns it to the pool, so the caller
-        // must not touch it afterwards.
+        // A task missing from its queue is in the batch being run: it is only marked, and that
+        // batch skips it or cleans it up once after it runs.
+        var queue = taskItem.IsHighPriority ? HighPriorityQueue : NormalPriorityQueue;
+        if (!queue.Remove(taskItem))
+        {
+            taskItem.MarkAsRemoved();
+            return true;
+        }
+
+        // Cleanup returns the item to the pool, so the caller must not touch it afterwards.
         CleanupTask(taskItem);
 
         return true;
@@ -542,17 +547,23 @@ public static class TaskRunner
         if (uniqueCheck && HasTask(taskItem.Name))
             RemoveTask(taskItem.Name);
 
-        // Execute immediately if requested
+        // Execute immediately if requested; a one-off task has then had its run.
         if (runNow)
+        {
             ExecuteTaskImmediately(taskItem);
+            if (!taskItem.ShouldLoop)
+            {
+                CleanupTask(taskItem);
+                return;
+            }
+        }
 
         // Register named tasks
         RegisterNamedTask(taskItem);
 
         // Add to appropriate queue
         var queue = taskItem.IsHighPriority ? HighPriorityQueue : NormalPriorityQueue;
-        // A task that ran immediately is still queued, so with no delay it runs again on the next
-        // frame pass.
+        // A looping task that ran immediately is queued for its next run.
         queue.Enqueue(taskItem);
     }
 
@@ -562,7 +573,7 @@ public static class TaskRunner
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private static void ExecuteTaskImmediately(TaskItem taskItem)
     {
-        // A failure here is only logged; the task is still registered and queued afterwards.
+        // A failure here is only logged; a looping task is still registered and queued afterwards.
         try
         {
             taskItem.Execute();
@@ -591,9 +602,9 @@ public static class TaskRunner
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private static void CleanupTask(TaskItem task)
     {
-        // Remove from named tasks
+        // Remove from named tasks, only where the name is registered to this task
         if (!string.IsNullOrEmpty(task.Name))
-            NamedTasks.TryRemove(task.Name, out _);
+            NamedTasks.TryRemove(new KeyValuePair<string, TaskItem>(task.Name, task));
 
         // Removing from the queue lets cleanup work for tasks removed by name while still queued.
         PriorityTaskQueue targetQueue = task.IsHighPriority ? HighPriorityQueue : NormalPriorityQueue;

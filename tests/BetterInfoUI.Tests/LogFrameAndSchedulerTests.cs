@@ -49,7 +49,7 @@ public sealed class LogFrameAndSchedulerTests : GameTest
         var stats = TaskRunner.GetDetailedStats();
         Assert.Equal(FrameType.CriticalLag, stats.LastFramePerformance.Type);
         Assert.True(stats.ServerPerformanceStats.DelayedFrameCount > before);
-        Assert.True(LogShows("Critical lag detected"));
+        Assert.True(LogShows("Critical lag detected", "DEBUG.log"));
     }
 
     [Fact]
@@ -59,8 +59,10 @@ public sealed class LogFrameAndSchedulerTests : GameTest
         var asyncDone = new TaskCompletionSource();
         TaskRunner.AddTask(() => runs++, timeDelay: 1f);
         TaskRunner.AddTask(async () => { await Task.Yield(); asyncDone.SetResult(); }, timeDelay: 0.01f);
+        int runsNow = 0;
+        TaskRunner.AddTask(() => runsNow++, frameDelay: 1, runNow: true);
         Engine.RunFrame();
-        Assert.Equal(0, runs);
+        Assert.Equal((0, 1), (runs, runsNow));
 
         Assert.True(RunUntil(() => runs == 1 && asyncDone.Task.IsCompleted));
         Engine.RunFrame();
@@ -80,6 +82,12 @@ public sealed class LogFrameAndSchedulerTests : GameTest
         Thread.Sleep(100);
         Engine.RunFrame();
         Assert.Equal(stopped, runs);
+
+        // A task that removes itself while running goes back to the pool once.
+        TaskRunner.AddTask(() => TaskRunner.RemoveTask("self"), timeDelay: 0.01f, loop: true, name: "self");
+        int pooled = TaskRunner.GetDetailedStats().PooledTasksAvailable;
+        Assert.True(RunUntil(() => !TaskRunner.HasTask("self")));
+        Assert.Equal(pooled + 1, TaskRunner.GetDetailedStats().PooledTasksAvailable);
     }
 
     [Fact]
@@ -97,6 +105,12 @@ public sealed class LogFrameAndSchedulerTests : GameTest
         Thread.Sleep(200);
         Engine.RunFrame();
         Assert.Equal(["high", "normal", "newer"], ran);
+
+        // A second task under a taken name is not registered, and its end leaves the first registered.
+        TaskRunner.AddTask(() => ran.Add("first"), timeDelay: 5f, name: "twin");
+        TaskRunner.AddTask(() => ran.Add("second"), timeDelay: 0.01f, name: "twin");
+        Assert.True(RunUntil(() => ran.Contains("second")));
+        Assert.True(TaskRunner.RemoveTask("twin"));
     }
 
     [Fact]

@@ -35,6 +35,7 @@ public sealed class StartAndSettingsTests : GameTest
         File.WriteAllText(ConfigFile, "{ not json");
         Assert.Equivalent(PluginConfig.CreateDefault(), new ConfigService().Initialize().Current);
         Assert.Equivalent(PluginConfig.CreateDefault(), JsonConvert.DeserializeObject<PluginConfig>(File.ReadAllText(ConfigFile)));
+        Assert.Equal("{ not json", File.ReadAllText(ConfigFile + ".bak"));
     }
 
     [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Threading;
 using BetterInfoUI;
+using BetterInfoUI.Framework;
 using BetterInfoUI.Services.Infrastructure;
 using TMPro;
 using UnityEngine;
@@ -24,5 +26,17 @@ public sealed class ShutdownTests
         Assert.Contains("Unsubscribed from Application.logMessageReceived", log);
         Assert.Empty(Resources.FindObjectsOfTypeAll<GameFrame>());
         Assert.Equal("InteractNameText", Assert.Single(Resources.FindObjectsOfTypeAll<TextMeshProUGUI>()).name);
+
+        // The scheduler can start again after its shutdown.
+        TaskRunner.Initialize();
+        GameFrame.Initialize();
+        bool ran = false;
+        TaskRunner.AddTask(() => ran = true, timeDelay: 0.05f);
+        for (int i = 0; i < 250 && !ran; i++)
+        {
+            Thread.Sleep(20);
+            Engine.RunFrame();
+        }
+        Assert.True(ran);
     }
 }

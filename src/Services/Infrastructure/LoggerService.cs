@@ -39,8 +39,8 @@ public class LoggerService
   public LoggerService()
   {
     _instance = this;
-    // These registrations run before Initialize sets _splitLogMode, so they always map to
-    // DefaultLogType, whatever the split mode.
+    // The split mode is applied where the files are chosen, so these registrations made before
+    // Initialize follow it too.
     RegisterLogType("Info", DefaultLogType);
     RegisterLogType("Warning", "DEBUG");
     RegisterLogType("Debug", "DEBUG");
@@ -205,14 +205,14 @@ public class LoggerService
       return this;
     }
 
-    // With split mode off, every type collapses into one file named after DefaultLogType.
-    _registeredLogTypes[name] = _splitLogMode ? category : DefaultLogType;
+    _registeredLogTypes[name] = category;
     return this;
   }
 
   private void InitializeLogFiles()
   {
-    var categories = _registeredLogTypes.Values.Distinct();
+    // With split mode off, every type collapses into one file named after DefaultLogType.
+    var categories = _registeredLogTypes.Values.Select(category => _splitLogMode ? category : DefaultLogType).Distinct();
     foreach (var category in categories)
     {
       var path = GetLogFilePath(category);
@@ -230,7 +230,7 @@ public class LoggerService
     // Types that are missing from the map fall back to the default file. The buffer is copied into
     // groups and then cleared before any file I/O.
     var groupedLogs = _logBuffer
-      .GroupBy(log => _registeredLogTypes.TryGetValue(log.Type, out var categoryForGroup) ? categoryForGroup : DefaultLogType)
+      .GroupBy(log => _splitLogMode && _registeredLogTypes.TryGetValue(log.Type, out var categoryForGroup) ? categoryForGroup : DefaultLogType)
       .ToDictionary(
         group => group.Key,
         group => group.ToList()
