@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using BetterInfoUI.Common;
 using Newtonsoft.Json;
 
 namespace BetterInfoUI.Configuration;
@@ -13,8 +14,8 @@ public sealed class ConfigService
     /// <summary>
     /// Lower-casing gives a lower-case folder name on case-sensitive file systems.
     /// </summary>
-    private static readonly string ConfigsPath = Path.Combine(BepInExConfigsPath, "BetterInfoUI".ToLowerInvariant());
-    private static readonly string ConfigFilePath = Path.Combine(ConfigsPath, "config.json");
+    private static readonly string ConfigsPath = Path.Combine(BepInExConfigsPath, Plugin.Id.ToLowerInvariant());
+    private static readonly string ConfigFilePath = Path.Combine(ConfigsPath, Constants.Config.FileName);
 
     public ConfigService Initialize()
     {
@@ -61,12 +62,12 @@ public sealed class ConfigService
     private static void Normalize(PluginConfig config)
     {
         // Font sizes are kept in 10..32; for example 40 becomes 32 and 5 becomes 10.
-        config.StaminaFontSize = Clamp(config.StaminaFontSize, 10, 32);
-        config.AfflictionFontSize = Clamp(config.AfflictionFontSize, 10, 32);
+        config.StaminaFontSize = Clamp(config.StaminaFontSize, Constants.Config.MinFontSize, Constants.Config.MaxFontSize);
+        config.AfflictionFontSize = Clamp(config.AfflictionFontSize, Constants.Config.MinFontSize, Constants.Config.MaxFontSize);
         // Outline thickness is kept in 0.1..0.3.
-        config.TextOutlineThickness = Math.Clamp(config.TextOutlineThickness, 0.1f, 0.3f);
+        config.TextOutlineThickness = Math.Clamp(config.TextOutlineThickness, Constants.Config.MinOutlineThickness, Constants.Config.MaxOutlineThickness);
         if (config.ConfigVersion <= 0)
-            config.ConfigVersion = 1;
+            config.ConfigVersion = Constants.Config.Version;
     }
 
     private static int Clamp(int value, int min, int max)

@@ -1,3 +1,5 @@
+using BetterInfoUI.Common;
+
 namespace BetterInfoUI.Configuration;
 
 public sealed class PluginConfig
@@ -6,7 +8,7 @@ public sealed class PluginConfig
     /// Defaults apply when a field is absent from the JSON, since Newtonsoft only sets properties
     /// present in the file.
     /// </summary>
-    public int ConfigVersion { get; set; } = 1;
+    public int ConfigVersion { get; set; } = Constants.Config.Version;
     public int StaminaFontSize { get; set; } = 18;
     public int AfflictionFontSize { get; set; } = 18;
     public bool ShowPercentageSign { get; set; }
