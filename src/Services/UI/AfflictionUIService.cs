@@ -185,7 +185,7 @@ public sealed class AfflictionUIService
         _fontService.EnsureResolved();
         EnsureCanvas();
 
-        // The -22 passed to the tracker below puts the label 22 units under the bar, in the
+        // The VerticalOffset passed to the tracker below puts the label 22 units under the bar, in the
         // canvas's own scaled space.
         var gameObject = new GameObject($"{type}Text");
         gameObject.transform.SetParent(_canvas.transform, false);
@@ -195,13 +195,13 @@ public sealed class AfflictionUIService
         rect.anchorMin = new Vector2(0.5f, 0.5f);
         rect.anchorMax = new Vector2(0.5f, 0.5f);
         rect.pivot = new Vector2(0.5f, 0.5f);
-        rect.sizeDelta = new Vector2(GetWidth(affliction), 24f);
+        rect.sizeDelta = new Vector2(GetWidth(affliction), Constants.Ui.Affliction.TextHeight);
 
         SetupTextStyle(text);
         text.raycastTarget = false;
 
         var tracker = gameObject.AddComponent<AfflictionTextTracker>();
-        tracker.Initialize(affliction, -22f);
+        tracker.Initialize(affliction, Constants.Ui.Affliction.VerticalOffset);
 
         _texts[type] = text;
 
@@ -233,7 +233,7 @@ public sealed class AfflictionUIService
             return;
         }
 
-        var canvasObject = new GameObject("AfflictionTextCanvas");
+        var canvasObject = new GameObject(Constants.Ui.Affliction.CanvasName);
         // The canvas lives on its own root object and survives scene loads, so only Cleanup
         // removes it.
         UnityEngine.Object.DontDestroyOnLoad(canvasObject);
@@ -243,7 +243,7 @@ public sealed class AfflictionUIService
 
         var scaler = canvasObject.AddComponent<CanvasScaler>();
         scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-        scaler.referenceResolution = BetterInfoUI.Common.Constants.Ui.Affliction.CanvasReferenceResolution;
+        scaler.referenceResolution = Constants.Ui.Affliction.CanvasReferenceResolution;
         scaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
 
         canvasObject.AddComponent<GraphicRaycaster>();
@@ -288,17 +288,17 @@ public sealed class AfflictionUIService
     private static float GetWidth(BarAffliction affliction)
     {
         return affliction == null
-            ? 40f
-            : Mathf.Max(40f, affliction.width * 0.8f);
+            ? Constants.Ui.Affliction.MinTextWidth
+            : Mathf.Max(Constants.Ui.Affliction.MinTextWidth, affliction.width * Constants.Ui.Affliction.TextWidthFactor);
     }
 
     private static Color ResolveAfflictionColor(CharacterAfflictions.STATUSTYPE type, BarAffliction affliction)
     {
         // A colour from the table always wins; otherwise the colour is taken from the bar's icon
         // and made 20% more saturated and 30% brighter, with both values capped at 1.
-        if (Colors.AfflictionByStatus.TryGetValue(type, out Color fallback))
+        if (Colors.AfflictionByStatus.TryGetValue(type, out Color color))
         {
-            return fallback;
+            return color;
         }
 
         var icon = affliction.GetComponentInChildren<Image>();

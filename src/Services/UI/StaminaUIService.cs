@@ -121,7 +121,7 @@ public sealed class StaminaUIService
     // The font must be resolved before CreateTextElement, because SetupBaseTextStyle reads the
     // font and material once at creation.
     _fontService.EnsureResolved();
-    this._container = new GameObject("StaminaTextContainer");
+    this._container = new GameObject(Ui.Stamina.ContainerName);
     this._container.transform.SetParent(staminaBar.transform, worldPositionStays: false);
 
     // Pivot (1,0) with right alignment makes the main number grow leftwards from its anchor, while
@@ -129,7 +129,7 @@ public sealed class StaminaUIService
     // anchors.
     _staminaText = CreateTextElement(
       _container.transform,
-      "StaminaText",
+      Ui.Stamina.MainTextName,
       Ui.Stamina.MainTextSize,
       Ui.Stamina.MainTextAnchoredPosition,
       new Vector2(1f, 0f),
@@ -138,7 +138,7 @@ public sealed class StaminaUIService
 
     _extraStaminaText = CreateTextElement(
       _container.transform,
-      "ExtraStaminaText",
+      Ui.Stamina.ExtraTextName,
       Ui.Stamina.ExtraTextSize,
       Ui.Stamina.ExtraTextAnchoredPosition,
       new Vector2(0f, 0f),
@@ -230,8 +230,8 @@ public sealed class StaminaUIService
       return Color.HSVToRGB(h, Mathf.Clamp01(s * 1.2f), Mathf.Clamp01(v * 1.3f));
     }
 
-    var max = model.MaxPercent <= 0f ? 0f : model.CurrentPercent / model.MaxPercent;
-    return max < 0.25f ? Colors.LowStamina : max < 0.5f ? Colors.MediumStamina : Colors.HighStamina;
+    var fraction = model.MaxPercent <= 0f ? 0f : model.CurrentPercent / model.MaxPercent;
+    return fraction < 0.25f ? Colors.LowStamina : fraction < 0.5f ? Colors.MediumStamina : Colors.HighStamina;
   }
 
   /// <summary>
