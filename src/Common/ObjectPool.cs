@@ -9,7 +9,7 @@ namespace BetterInfoUI.Common;
 /// <typeparam name="T">对象类型</typeparam>
 internal sealed class ObjectPool<T> where T : class, new()
 {
-    private readonly System.Collections.Concurrent.ConcurrentQueue<T> _objects;
+    private readonly ConcurrentQueue<T> _objects;
     private readonly int _maxPoolSize;
     private readonly System.Action<T> _resetAction;
     private int _currentCount;
@@ -18,7 +18,7 @@ internal sealed class ObjectPool<T> where T : class, new()
     {
         _maxPoolSize = maxPoolSize;
         _resetAction = resetAction;
-        _objects = new System.Collections.Concurrent.ConcurrentQueue<T>();
+        _objects = new ConcurrentQueue<T>();
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ internal sealed class ObjectPool<T> where T : class, new()
     {
         if (_objects.TryDequeue(out T item))
         {
-            System.Threading.Interlocked.Decrement(ref _currentCount);
+            Interlocked.Decrement(ref _currentCount);
             return item;
         }
 
@@ -51,6 +51,6 @@ internal sealed class ObjectPool<T> where T : class, new()
         _resetAction?.Invoke(item);
 
         _objects.Enqueue(item);
-        System.Threading.Interlocked.Increment(ref _currentCount);
+        Interlocked.Increment(ref _currentCount);
     }
 }

@@ -79,7 +79,7 @@ internal sealed class TaskItem
     }
 
     /// <summary>
-    /// 计算执行优先级 - 极简版
+    /// 计算执行优先级
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     private void CalculateExecutionTime(long currentTime)
@@ -93,7 +93,7 @@ internal sealed class TaskItem
     }
 
     /// <summary>
-    /// 检查任务是否准备好执行 - 极简版
+    /// 检查任务是否准备好执行
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public bool IsReadyToExecute(long currentTime)
@@ -110,7 +110,7 @@ internal sealed class TaskItem
     }
 
     /// <summary>
-    /// 执行任务 - 极简版，支持同步和异步任务
+    /// 执行任务，支持同步和异步任务
     /// </summary>
     public async void Execute()
     {
@@ -141,7 +141,7 @@ internal sealed class TaskItem
     }
 
     /// <summary>
-    /// 准备下一次执行 - 极简版
+    /// 准备下一次执行
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public void PrepareForNextLoop(long currentTime)
@@ -164,7 +164,7 @@ internal sealed class TaskItem
     }
 
     /// <summary>
-    /// 重置任务状态，准备复用 - 极简版
+    /// 重置任务状态，准备复用
     /// </summary>
     public TaskItem Reset()
     {

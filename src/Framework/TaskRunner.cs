@@ -178,20 +178,11 @@ public static class TaskRunner
     /// </summary>
     private static string GetTaskRunnerBlock()
     {
-        var d = GetDetailedStats();
-        string Init = d.IsInitialized ? "True" : "False";
-        string Tasks = d.ActiveTasks.ToString();
-        string HpQueue = d.HighPriorityQueueSize.ToString();
-        string NQueue = d.NormalPriorityQueueSize.ToString();
-        string Pooled = d.PooledTasksAvailable.ToString();
-        string Line0 = $"[TaskRunner| Init: {Init}]:";
-        string Line1 = $"- Tasks: {Tasks} | HPQueue: {HpQueue}, NQueue: {NQueue} | Pool: {Pooled}";
-        string maxHpBatch = d.MaxHighPriorityBatchSize.ToString();
-        string maxNBatch = d.MaxNormalPriorityBatchSize.ToString();
-        int currentHpBatch = d.CurrentHighPriorityBatchCount;
-        int currentNBatch = d.CurrentNormalPriorityBatchCount;
-        string Line4 = $"- HPBatch Size: {maxHpBatch} ({currentHpBatch}) | NBatch Size: {maxNBatch} ({currentNBatch})";
-        return $"{Line0}\n{Line1}\n{Line4}";
+        var stats = GetDetailedStats();
+        string header = $"[TaskRunner| Init: {stats.IsInitialized}]:";
+        string queueLine = $"- Tasks: {stats.ActiveTasks} | HPQueue: {stats.HighPriorityQueueSize}, NQueue: {stats.NormalPriorityQueueSize} | Pool: {stats.PooledTasksAvailable}";
+        string batchLine = $"- HPBatch Size: {stats.MaxHighPriorityBatchSize} ({stats.CurrentHighPriorityBatchCount}) | NBatch Size: {stats.MaxNormalPriorityBatchSize} ({stats.CurrentNormalPriorityBatchCount})";
+        return $"{header}\n{queueLine}\n{batchLine}";
     }
 
     /// <summary>
@@ -232,7 +223,7 @@ public static class TaskRunner
     /// <summary>
     /// Schedules an asynchronous action with optimized async infrastructure using per-task timing
     /// </summary>
-    public static void AddTask(Func<System.Threading.Tasks.Task> asyncAction, int frameDelay = 0, float timeDelay = 0f,
+    public static void AddTask(Func<Task> asyncAction, int frameDelay = 0, float timeDelay = 0f,
         bool highPriority = false, bool loop = false, bool runNow = false, string name = null)
     {
         var taskItem = CreateAndConfigureTask(asyncAction, frameDelay, timeDelay, highPriority, loop, name);
@@ -267,7 +258,7 @@ public static class TaskRunner
     /// <summary>
     /// Schedules a unique asynchronous action (removes existing task with same name)
     /// </summary>
-    public static void AddUniqueTask(Func<System.Threading.Tasks.Task> asyncAction, string name, int frameDelay = 0, float timeDelay = 0f,
+    public static void AddUniqueTask(Func<Task> asyncAction, string name, int frameDelay = 0, float timeDelay = 0f,
         bool highPriority = false, bool loop = false, bool runNow = false)
     {
         ValidateUniqueTaskName(name);
@@ -317,7 +308,7 @@ public static class TaskRunner
     public static bool HasTask(string name)
     {
         if (string.IsNullOrEmpty(name)) return false;
-        if (!NamedTasks.TryGetValue(name, out var task)) return false;
+        if (!NamedTasks.TryGetValue(name, out _)) return false;
 
         return true;
     }
@@ -398,7 +389,7 @@ public static class TaskRunner
 
         // The peeked item is unused; TryPeek only tests that the queue is non-empty before
         // dequeuing.
-        while (executedCount < 100 && cleanedUpCount < 50 && queue.TryPeek(out var peekTask))
+        while (executedCount < 100 && cleanedUpCount < 50 && queue.TryPeek(out _))
         {
             // Check if we can dequeue this task
             if (!queue.TryDequeue(out var task)) continue;
@@ -524,7 +515,7 @@ public static class TaskRunner
     /// <summary>
     /// Creates and configures a task item with optimized pool acquisition for async actions
     /// </summary>
-    private static TaskItem CreateAndConfigureTask(Func<System.Threading.Tasks.Task> asyncAction, int frameDelay, float timeDelay,
+    private static TaskItem CreateAndConfigureTask(Func<Task> asyncAction, int frameDelay, float timeDelay,
         bool highPriority, bool loop, string name)
     {
         // Same rule as the synchronous overload: a null delegate throws before any pool item is
@@ -608,7 +599,7 @@ public static class TaskRunner
 
         // Removing from the queue lets cleanup work for tasks removed by name while still queued.
         PriorityTaskQueue targetQueue = task.IsHighPriority ? HighPriorityQueue : NormalPriorityQueue;
-        targetQueue?.Remove(task);
+        targetQueue.Remove(task);
 
         // Return to pool (after reset)
         TaskPool.Return(task.Reset());
