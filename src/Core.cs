@@ -91,8 +91,7 @@ internal static class Core
                 criticalLagThresholdMs: 150,
                 minExpectedFPS: 20f
             );
-            LoggerService.Info($"Frame monitoring enabled: " +
-                $"LagThreshold={75}ms, CriticalLag={150}ms", nameof(Core), false);
+            LoggerService.Info("Frame monitoring enabled: LagThreshold=75ms, CriticalLag=150ms", nameof(Core), false);
         }
 
 

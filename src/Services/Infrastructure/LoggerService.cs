@@ -297,7 +297,7 @@ public class LoggerService
   {
     string GetTwoDigit(int value) => value.ToString("D2");
 
-    var currTime = DateTime.Now.ToLocalTime();
+    var currTime = DateTime.Now;
     var date = $"{GetTwoDigit(currTime.Day)}.{GetTwoDigit(currTime.Month)}.{currTime.Year}";
     var time = $"{GetTwoDigit(currTime.Hour)}:{GetTwoDigit(currTime.Minute)}:{GetTwoDigit(currTime.Second)}";
     return $"[{date}|{time}]";
