@@ -74,7 +74,7 @@ public class LoggerService
       }
       else
       {
-        ArchiveOldLogsFiles();
+        ArchiveOldLogFiles();
       }
 
       InitializeLogFiles();
@@ -303,7 +303,7 @@ public class LoggerService
     return $"[{date}|{time}]";
   }
 
-  private static void ArchiveOldLogsFiles()
+  private static void ArchiveOldLogFiles()
   {
     if (!Directory.Exists(ArchiveLogsPath))
     {
