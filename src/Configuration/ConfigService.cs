@@ -44,7 +44,7 @@ public sealed class ConfigService
             // Any read or parse failure replaces the user's file with defaults; the file is kept
             // beside it as config.json.bak.
             File.Move(ConfigFilePath, ConfigFilePath + ".bak", true);
-            Core.Logger.LogError($"Could not read {ConfigFilePath}, kept as config.json.bak and replaced with defaults: {ex.Message}");
+            Core.Logger.LogError($"Could not read {ConfigFilePath}, kept as {Constants.Config.FileName}.bak and replaced with defaults: {ex.Message}");
             Current = PluginConfig.CreateDefault();
             Save();
         }

@@ -185,8 +185,8 @@ public sealed class AfflictionUIService
         _fontService.EnsureResolved();
         EnsureCanvas();
 
-        // The VerticalOffset passed to the tracker below puts the label 22 units under the bar, in the
-        // canvas's own scaled space.
+        // The VerticalOffset passed to the tracker below puts the label 22 units under the bar, in
+        // the canvas's own scaled space.
         var gameObject = new GameObject($"{type}Text");
         gameObject.transform.SetParent(_canvas.transform, false);
 
